@@ -61,7 +61,7 @@ namespace LockService
                         k = Convert.ToInt32(Indt.Substring(6, 4));
                         dt=new DateTime(k,j,i);
                         Time=Indt.ToString().Substring(11,8);
-                        dtTime = DateTime.ParseExact(Time, "HH:mm tt",System.Globalization.CultureInfo.InvariantCulture);
+                        dtTime = DateTime.ParseExact(Time, "hh:mm tt",System.Globalization.CultureInfo.InvariantCulture);
                         date1 = dtTime.TimeOfDay;
                         dt2 = dt + new TimeSpan(dtTime.Hour, dtTime.Minute, 0);
 
