@@ -196,7 +196,7 @@ namespace LockService
 
      
         /// <summary>
-        /// Expires the card by writing today's date with a time one hour before now. The address
+        /// Expires the card by writing an out date and time one hour before now. The address
         /// mode and count always come from the fields (0 and 1), whatever the caller uses for
         /// check-in.
         /// </summary>
@@ -232,7 +232,7 @@ namespace LockService
                 Address = cardAddressToCheckIn;
                 SDIn = DateTime.Now.ToString("yy-MM-dd");
                 STIn = DateTime.Now.ToString("HH:mm:ss");
-                SDOut = DateTime.Now.ToString("yy-MM-dd"); //改成今天
+                SDOut = DateTime.Now.AddHours(-1).ToString("yy-MM-dd");
                 STOut = DateTime.Now.AddHours(-1).ToString("HH:mm:ss");//時間也改
                 var Level_Pass = PassLevel;
                 var PassMode__4 = PassMode;
