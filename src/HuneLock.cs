@@ -133,43 +133,29 @@ namespace LockService
                 STOut = "";
                 strData = "";
 
-                var _Com = _ComPort;
                 // Throws if the card number is not an integer.
                 var _Cardno = Conversions.ToInteger(cardNoToCheckIn);
-                var nBlock = this.nBlock;
-                var Encrypt = this.Encrypt;
-                var CardPass__1 = CardPass;
-                var SystemCode__2 = _SystemCode;
-                var HotelCode__3 = _HotelCode;
+                var cardPass = CardPass;
+                var systemCode = _SystemCode;
+                var hotelCode = _HotelCode;
                 Address = cardAddressToCheckIn;
                 // The stay start is always the moment of writing, in two-digit-year form.
                 SDIn = DateTime.Now.ToString("yy-MM-dd");
                 STIn = DateTime.Now.ToString("HH:mm:ss");
                 SDOut = checkOutDate.ToString("yy-MM-dd");
                 STOut = checkOutDate.ToString("HH:mm:ss");
-                var Level_Pass = PassLevel;
-                var PassMode__4 = PassMode;
-                var AddressMode__5 = addressmode;
-                var AddressQty__6 = addressqty;
-                var TimeMode__7 = TimeMode;
-                var V8__8 = V8;
-                var V16__9 = V16;
-                var V24__10 = V24;
-                var AlwaysOpen__11 = AlwaysOpen;
-                var OpenBolt__12 = OpenBolt;
-                var TerminateOld__13 = TerminateOld;
-                var ValidTimes__14 = ValidTimes;
+                var passMode = PassMode;
                 // TerminateOld is set to 1 in the constructor, so this always picks 2 and the
                 // PassMode field is not passed on.
-                if (TerminateOld__13 > 0)
+                if (TerminateOld > 0)
                 {
-                    PassMode__4 = 2;
+                    passMode = 2;
                 }
                 else
                 {
-                    PassMode__4 = 1;
+                    passMode = 1;
                 }
-                if (TerminateOld__13 > 0)
+                if (TerminateOld > 0)
                 {
                     var y = Microsoft.VisualBasic.DateAndTime.Year(Microsoft.VisualBasic.DateAndTime.Now);
                     var m = Microsoft.VisualBasic.DateAndTime.Month(Microsoft.VisualBasic.DateAndTime.Now);
@@ -183,11 +169,11 @@ namespace LockService
                     strData = DEC_to_HEX(ref DEC_to_Back);
                 }
                 // The packed time goes in the room-password slot.
-                var result = KeyCard(_Com, _Cardno, nBlock, Encrypt, ref CardPass__1, ref SystemCode__2, ref HotelCode__3, ref strData, ref Address, ref SDIn, ref STIn, ref SDOut, ref STOut, Level_Pass, PassMode__4, AddressMode__5, AddressQty__6, TimeMode__7, V8__8, V16__9, V24__10, AlwaysOpen__11, OpenBolt__12, TerminateOld__13, ValidTimes__14);
+                var result = KeyCard(_ComPort, _Cardno, nBlock, Encrypt, ref cardPass, ref systemCode, ref hotelCode, ref strData, ref Address, ref SDIn, ref STIn, ref SDOut, ref STOut, PassLevel, passMode, addressmode, addressqty, TimeMode, V8, V16, V24, AlwaysOpen, OpenBolt, TerminateOld, ValidTimes);
                 // One retry only. A second failure is returned as false.
                 if (result != 0)
                 {
-                    result = KeyCard(_Com, _Cardno, nBlock, Encrypt, ref CardPass__1, ref SystemCode__2, ref HotelCode__3, ref strData, ref Address, ref SDIn, ref STIn, ref SDOut, ref STOut, Level_Pass, PassMode__4, AddressMode__5, AddressQty__6, TimeMode__7, V8__8, V16__9, V24__10, AlwaysOpen__11, OpenBolt__12, TerminateOld__13, ValidTimes__14);
+                    result = KeyCard(_ComPort, _Cardno, nBlock, Encrypt, ref cardPass, ref systemCode, ref hotelCode, ref strData, ref Address, ref SDIn, ref STIn, ref SDOut, ref STOut, PassLevel, passMode, addressmode, addressqty, TimeMode, V8, V16, V24, AlwaysOpen, OpenBolt, TerminateOld, ValidTimes);
                 }
                 results = result == 0;
             }
@@ -222,39 +208,25 @@ namespace LockService
                 STOut = "";
                 strData = "";
 
-                var _Com = _ComPort;
                 var _Cardno = Conversions.ToInteger(cardNoToCheckIn);
-                var nBlock = this.nBlock;
-                var Encrypt = this.Encrypt;
-                var CardPass__1 = CardPass;
-                var SystemCode__2 = _SystemCode;
-                var HotelCode__3 = _HotelCode;
+                var cardPass = CardPass;
+                var systemCode = _SystemCode;
+                var hotelCode = _HotelCode;
                 Address = cardAddressToCheckIn;
                 SDIn = DateTime.Now.ToString("yy-MM-dd");
                 STIn = DateTime.Now.ToString("HH:mm:ss");
                 SDOut = DateTime.Now.AddHours(-1).ToString("yy-MM-dd");
                 STOut = DateTime.Now.AddHours(-1).ToString("HH:mm:ss");//時間也改
-                var Level_Pass = PassLevel;
-                var PassMode__4 = PassMode;
-                var AddressMode__5 = this.AddressMode;
-                var AddressQty__6 = this.AddressQty;
-                var TimeMode__7 = TimeMode;
-                var V8__8 = V8;
-                var V16__9 = V16;
-                var V24__10 = V24;
-                var AlwaysOpen__11 = AlwaysOpen;
-                var OpenBolt__12 = OpenBolt;
-                var TerminateOld__13 = TerminateOld;
-                var ValidTimes__14 = ValidTimes;
-                if (TerminateOld__13 > 0)
+                var passMode = PassMode;
+                if (TerminateOld > 0)
                 {
-                    PassMode__4 = 2;
+                    passMode = 2;
                 }
                 else
                 {
-                    PassMode__4 = 1;
+                    passMode = 1;
                 }
-                if (TerminateOld__13 > 0)
+                if (TerminateOld > 0)
                 {
                     var y = Microsoft.VisualBasic.DateAndTime.Year(Microsoft.VisualBasic.DateAndTime.Now);
                     var m = Microsoft.VisualBasic.DateAndTime.Month(Microsoft.VisualBasic.DateAndTime.Now);
@@ -263,10 +235,10 @@ namespace LockService
                     int DEC_to_Back = (int)Math.Round(Microsoft.VisualBasic.DateAndTime.Minute(Microsoft.VisualBasic.DateAndTime.Now) / 4 + h * 16d + d * 512d + m * 16384d + (y - 8) % 1000 % 63 * 262144d);
                     strData = DEC_to_HEX(ref DEC_to_Back);
                 }
-                var result = KeyCard(_Com, _Cardno, nBlock, Encrypt, ref CardPass__1, ref SystemCode__2, ref HotelCode__3, ref strData, ref Address, ref SDIn, ref STIn, ref SDOut, ref STOut, Level_Pass, PassMode__4, AddressMode__5, AddressQty__6, TimeMode__7, V8__8, V16__9, V24__10, AlwaysOpen__11, OpenBolt__12, TerminateOld__13, ValidTimes__14);
+                var result = KeyCard(_ComPort, _Cardno, nBlock, Encrypt, ref cardPass, ref systemCode, ref hotelCode, ref strData, ref Address, ref SDIn, ref STIn, ref SDOut, ref STOut, PassLevel, passMode, AddressMode, AddressQty, TimeMode, V8, V16, V24, AlwaysOpen, OpenBolt, TerminateOld, ValidTimes);
                 if (result != 0)
                 {
-                    result = KeyCard(_Com, _Cardno, nBlock, Encrypt, ref CardPass__1, ref SystemCode__2, ref HotelCode__3, ref strData, ref Address, ref SDIn, ref STIn, ref SDOut, ref STOut, Level_Pass, PassMode__4, AddressMode__5, AddressQty__6, TimeMode__7, V8__8, V16__9, V24__10, AlwaysOpen__11, OpenBolt__12, TerminateOld__13, ValidTimes__14);
+                    result = KeyCard(_ComPort, _Cardno, nBlock, Encrypt, ref cardPass, ref systemCode, ref hotelCode, ref strData, ref Address, ref SDIn, ref STIn, ref SDOut, ref STOut, PassLevel, passMode, AddressMode, AddressQty, TimeMode, V8, V16, V24, AlwaysOpen, OpenBolt, TerminateOld, ValidTimes);
                 }
                 results = result == 0;
             }
