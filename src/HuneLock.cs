@@ -165,8 +165,8 @@ namespace LockService
                     // takes the low 4 bits, then hour ×16, day ×512, month ×16384, and
                     // (year−8)%1000%63 ×262144. Example: 2024-03-15 10:37 gives
                     // 9+160+7680+49152+4194304 = 4251305, which is 0x40DEA9.
-                    int DEC_to_Back = (int)Math.Round(Microsoft.VisualBasic.DateAndTime.Minute(Microsoft.VisualBasic.DateAndTime.Now) / 4 + h * 16d + d * 512d + m * 16384d + (y - 8) % 1000 % 63 * 262144d);
-                    strData = DEC_to_HEX(ref DEC_to_Back);
+                    int packedTime = (int)Math.Round(Microsoft.VisualBasic.DateAndTime.Minute(Microsoft.VisualBasic.DateAndTime.Now) / 4 + h * 16d + d * 512d + m * 16384d + (y - 8) % 1000 % 63 * 262144d);
+                    strData = DEC_to_HEX(ref packedTime);
                 }
                 // The packed time goes in the room-password slot.
                 var result = KeyCard(_ComPort, _Cardno, nBlock, Encrypt, ref cardPass, ref systemCode, ref hotelCode, ref strData, ref Address, ref SDIn, ref STIn, ref SDOut, ref STOut, PassLevel, passMode, addressmode, addressqty, TimeMode, V8, V16, V24, AlwaysOpen, OpenBolt, TerminateOld, ValidTimes);
@@ -232,8 +232,8 @@ namespace LockService
                     var m = Microsoft.VisualBasic.DateAndTime.Month(Microsoft.VisualBasic.DateAndTime.Now);
                     var d = Microsoft.VisualBasic.DateAndTime.Day(Microsoft.VisualBasic.DateAndTime.Now);
                     var h = Microsoft.VisualBasic.DateAndTime.Hour(Microsoft.VisualBasic.DateAndTime.Now);
-                    int DEC_to_Back = (int)Math.Round(Microsoft.VisualBasic.DateAndTime.Minute(Microsoft.VisualBasic.DateAndTime.Now) / 4 + h * 16d + d * 512d + m * 16384d + (y - 8) % 1000 % 63 * 262144d);
-                    strData = DEC_to_HEX(ref DEC_to_Back);
+                    int packedTime = (int)Math.Round(Microsoft.VisualBasic.DateAndTime.Minute(Microsoft.VisualBasic.DateAndTime.Now) / 4 + h * 16d + d * 512d + m * 16384d + (y - 8) % 1000 % 63 * 262144d);
+                    strData = DEC_to_HEX(ref packedTime);
                 }
                 var result = KeyCard(_ComPort, _Cardno, nBlock, Encrypt, ref cardPass, ref systemCode, ref hotelCode, ref strData, ref Address, ref SDIn, ref STIn, ref SDOut, ref STOut, PassLevel, passMode, AddressMode, AddressQty, TimeMode, V8, V16, V24, AlwaysOpen, OpenBolt, TerminateOld, ValidTimes);
                 if (result != 0)
