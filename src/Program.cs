@@ -32,7 +32,7 @@ namespace LockService
                        int RoomPass;
                        string RoomNo;
                        string RoomAddresses;
-                       int i,j,k;
+                       int day,month,year;
                        DateTime dt;
                        string Time;
                        DateTime dtTime;
@@ -56,10 +56,10 @@ namespace LockService
                         // it does not parse, an exception is thrown and the catch shows "Invalid
                         // Parameter".
                         string Indt = args[5].ToString();                        
-                        i = Convert.ToInt32(Indt.Substring(0, 2));
-                        j = Convert.ToInt32(Indt.Substring(3, 2));
-                        k = Convert.ToInt32(Indt.Substring(6, 4));
-                        dt=new DateTime(k,j,i);
+                        day = Convert.ToInt32(Indt.Substring(0, 2));
+                        month = Convert.ToInt32(Indt.Substring(3, 2));
+                        year = Convert.ToInt32(Indt.Substring(6, 4));
+                        dt=new DateTime(year,month,day);
                         Time=Indt.ToString().Substring(11,8);
                         dtTime = DateTime.ParseExact(Time, "hh:mm tt",System.Globalization.CultureInfo.InvariantCulture);
                         date1 = dtTime.TimeOfDay;
