@@ -252,11 +252,9 @@ namespace LockService
         /// </summary>
         public static string DEC_to_HEX(ref int Dec)
         {
-            string results;
-            string Back = Conversions.ToString(0);
+            string Back = "";
             string X = "";
 
-            Back = "";
             while (Dec > 0)
             {
                 X = Conversions.ToString(Dec % 16);
@@ -301,8 +299,7 @@ namespace LockService
                 Back = X + Back;
                 Dec = Dec / 16;
             }
-            results = Back;
-            return results;
+            return Back;
         }
 
         /// <summary>
